@@ -48,13 +48,13 @@ namespace ColladaWriter
 
 
         /// <summary>
-        /// Builds the XML into the same XmlDocument every call, so the document is meant to be
-        /// saved once per instance.
+        /// Rebuilds the XML into the same XmlDocument, emptied first, on every call.
         /// </summary>
         public bool SaveAs(String filename)
         {
             Filename = filename;
             CleanFile();
+            _document.RemoveAll();
 
             XmlElement rootElement = _document.CreateElement("COLLADA");
 

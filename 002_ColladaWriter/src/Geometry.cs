@@ -44,13 +44,13 @@ namespace ColladaWriter
         {
             int vc = Vertices.Count;
 
-            // This adds the same Vertex references again, not copies, so the original and appended
-            // halves share Position, Normal and Coords objects.
+            // The appended copies keep the normals; the originals, whose winding is reversed
+            // below, get them negated.
             for (int i = 0; i < vc; i++)
-                Vertices.Add(Vertices[i]);
+                Vertices.Add(new Vertex(Vertices[i].Position, Vertices[i].Normal) { Coords = Vertices[i].Coords });
 
             for (int i = 0; i < vc; i++)
-                Vertices[i].Normal.Negate();
+                Vertices[i].Normal = Vertices[i].Normal.Negate();
 
             int ic = Indicies.Count;
 
@@ -422,13 +422,11 @@ namespace ColladaWriter
             Coords = new UV(0, 0);
         }
 
-        /// <summary>
-        /// This overload leaves Coords null.
-        /// </summary>
         public Vertex(XYZ position, XYZ normal)
         {
             Position = position;
             Normal = normal;
+            Coords = new UV(0, 0);
         }
     }
 }

@@ -27,6 +27,7 @@ namespace ColladaWriter
             // Written directly as the transparency float next to an opaque white transparent
             // colour, so 1.0 is the default value.
             Transparency = 1.0f;
+            DiffiseTextureId = "";
 
 
         }
@@ -66,12 +67,11 @@ namespace ColladaWriter
             }
             else
             {
-                // Revit colour channels are bytes 0 to 255; the factor maps 255 to about 1.02, so
-                // 128 becomes 0.512.
+                // Revit colour channels are bytes 0 to 255, scaled to 0 to 1; alpha is 1.
                 SB.Append(@"<color>" 
-                    + (0.0040f *Diffise.Red).ToString(customCulture) + @" " 
-                    + (0.0040f * Diffise.Green).ToString(customCulture) + @" " 
-                    + (0.0040f * Diffise.Blue).ToString(customCulture) + @"</color>");
+                    + (Diffise.Red / 255f).ToString(customCulture) + @" " 
+                    + (Diffise.Green / 255f).ToString(customCulture) + @" " 
+                    + (Diffise.Blue / 255f).ToString(customCulture) + @" 1</color>");
             
             }
 
