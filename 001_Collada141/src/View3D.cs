@@ -12,9 +12,10 @@ namespace Collada141
   {
     public bool IsCommandAvailable(Autodesk.Revit.UI.UIApplication applicationData, Autodesk.Revit.DB.CategorySet selectedCategories)
     {
-      Autodesk.Revit.DB.View v = applicationData.ActiveUIDocument.Document.ActiveView;
-      // Only true 3D views enable the command; plans, sections and other view types return false.
-      if (ViewType.ThreeD == v.ViewType)
+      Autodesk.Revit.DB.View v = applicationData.ActiveUIDocument?.Document.ActiveView;
+      // Only true 3D views enable the command; plans, sections and other view types return false,
+      // and so does the case with no document open.
+      if (v != null && ViewType.ThreeD == v.ViewType)
       {
         return true;
       }

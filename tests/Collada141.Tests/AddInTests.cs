@@ -74,6 +74,8 @@ namespace Collada141.Tests
             Assert.True(AddIn.Availability.IsCommandAvailable(application, new CategorySet()));
             document.ActiveView = new View(document, "Level 1", ViewType.FloorPlan);
             Assert.False(AddIn.Availability.IsCommandAvailable(application, new CategorySet()));
+            // No document open.
+            Assert.False(AddIn.Availability.IsCommandAvailable(new UIApplication(null), new CategorySet()));
         }
 
         [Fact]
