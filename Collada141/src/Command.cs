@@ -98,7 +98,7 @@ namespace Collada141
             if (revitMaterial != null && !collada.Materials.ContainsKey(matId))
             {
                 ColladaWriter.Material material = new ColladaWriter.Material(collada, matId, revitMaterial.Name);
-                material.Diffise = revitMaterial.Color;
+                material.Diffuse = revitMaterial.Color;
                 // Revit's transparency runs from 0 (opaque) to 100; the writer's 1 is opaque.
                 material.Transparency = 1 - revitMaterial.Transparency / 100f;
                 collada.Materials.Add(matId, material);

@@ -14,8 +14,8 @@ namespace ColladaWriter
         public String Id { get; set; }
         public String Name { get; set; }
         private ColladaDocument Document { get; set; }
-        public Autodesk.Revit.DB.Color Diffise { get; set; }
-        public String DiffiseTextureId { get; set; }
+        public Autodesk.Revit.DB.Color Diffuse { get; set; }
+        public String DiffuseTextureId { get; set; }
         public float Transparency { get; set; }
 
 
@@ -27,7 +27,7 @@ namespace ColladaWriter
             // Written directly as the transparency float next to an opaque white transparent
             // colour, so 1.0 is the default value.
             Transparency = 1.0f;
-            DiffiseTextureId = "";
+            DiffuseTextureId = "";
 
 
         }
@@ -45,11 +45,11 @@ namespace ColladaWriter
 
             // A texture id switches diffuse from a flat colour to a sampler chain: surface, then
             // sampler, then texture reference.
-            if(DiffiseTextureId != "")
+            if(DiffuseTextureId != "")
             {
-                SB.Append(@"<newparam sid='" + DiffiseTextureId + @"-surface'> <surface type='2D'> <init_from>" + DiffiseTextureId + @"</init_from> </surface> </newparam>");
+                SB.Append(@"<newparam sid='" + DiffuseTextureId + @"-surface'> <surface type='2D'> <init_from>" + DiffuseTextureId + @"</init_from> </surface> </newparam>");
 
-                SB.Append(@"<newparam sid='" + DiffiseTextureId + @"-sampler'> <sampler2D> <source>" + DiffiseTextureId + @"-surface</source> </sampler2D> </newparam>");
+                SB.Append(@"<newparam sid='" + DiffuseTextureId + @"-sampler'> <sampler2D> <source>" + DiffuseTextureId + @"-surface</source> </sampler2D> </newparam>");
             }
 
             SB.Append(@"<technique sid='common'>
@@ -60,18 +60,18 @@ namespace ColladaWriter
 
             SB.Append("<diffuse>");
 
-            if (DiffiseTextureId != "")
+            if (DiffuseTextureId != "")
             {
-                SB.Append("<texture texture='"+ DiffiseTextureId+ @"-sampler' texcoord='CHANNEL1'/>");
+                SB.Append("<texture texture='"+ DiffuseTextureId+ @"-sampler' texcoord='CHANNEL1'/>");
             
             }
             else
             {
                 // Revit colour channels are bytes 0 to 255, scaled to 0 to 1; alpha is 1.
                 SB.Append(@"<color>" 
-                    + (Diffise.Red / 255f).ToString(customCulture) + @" " 
-                    + (Diffise.Green / 255f).ToString(customCulture) + @" " 
-                    + (Diffise.Blue / 255f).ToString(customCulture) + @" 1</color>");
+                    + (Diffuse.Red / 255f).ToString(customCulture) + @" " 
+                    + (Diffuse.Green / 255f).ToString(customCulture) + @" " 
+                    + (Diffuse.Blue / 255f).ToString(customCulture) + @" 1</color>");
             
             }
 

@@ -16,11 +16,11 @@ namespace ColladaWriterExample
             document.AddImage("bricks", "bricks.png");
 
             ColladaWriter.Material bricks = new ColladaWriter.Material(document, "bricks-effect", "Bricks");
-            bricks.DiffiseTextureId = "bricks";
+            bricks.DiffuseTextureId = "bricks";
             document.Materials.Add(bricks.Id, bricks);
 
             ColladaWriter.Material red = new ColladaWriter.Material(document, "red-effect", "Red");
-            red.Diffise = new Color(255, 0, 0);
+            red.Diffuse = new Color(255, 0, 0);
             red.Transparency = 0.5f;
             document.Materials.Add(red.Id, red);
 

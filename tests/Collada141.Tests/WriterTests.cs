@@ -37,7 +37,7 @@ namespace Collada141.Tests
             document.AddImage("img", "a&b.png");
             document.AddImage("img", "other.png");
             Material material = new Material(document, "mat", "Mat\u0001");
-            material.Diffise = new Color(0, 0, 0);
+            material.Diffuse = new Color(0, 0, 0);
             document.Materials.Add(material.Id, material);
             Geometry geometry = new Geometry(document, "geo", "Geo");
             XYZ up = new XYZ(0, 0, 1);
@@ -150,7 +150,7 @@ namespace Collada141.Tests
         public void FlatEffectWritesAFourNumberColourAndTheTransparency()
         {
             Material material = new Material(new ColladaDocument(), "mat", "Mat");
-            material.Diffise = new Color(255, 51, 0);
+            material.Diffuse = new Color(255, 51, 0);
             material.Transparency = 0.25f;
 
             XmlElement effect = Written(material.PreSaveEffect);
@@ -164,7 +164,7 @@ namespace Collada141.Tests
         public void TexturedEffectSamplesTheImage()
         {
             Material material = new Material(new ColladaDocument(), "mat", "Mat");
-            material.DiffiseTextureId = "img";
+            material.DiffuseTextureId = "img";
 
             XmlElement effect = Written(material.PreSaveEffect);
 
