@@ -76,7 +76,7 @@ namespace Collada141
                     {
                         MeshTriangle triangle = mesh.get_Triangle(i);
                         for (int k = 0; k < 3; k++)
-                            geo.Indicies.Add(first + triangle.get_Index(k));
+                            geo.Indices.Add(first + triangle.get_Index(k));
                     }
                 }
             }

@@ -10,7 +10,7 @@ using UV = Autodesk.Revit.DB.UV;
 namespace ColladaWriter
 {
     /// <summary>
-    /// A single triangle mesh with one optional material; every three entries in Indicies form one
+    /// A single triangle mesh with one optional material; every three entries in Indices form one
     /// triangle that indexes into Vertices.
     /// </summary>
     public class Geometry
@@ -23,7 +23,7 @@ namespace ColladaWriter
         public String MatId { get; set; }
 
         public List<Vertex> Vertices { get; set; }
-        public List<UInt32> Indicies { get; set; }
+        public List<UInt32> Indices { get; set; }
 
         public Geometry(ColladaDocument document, String id, String name)
         {
@@ -33,7 +33,7 @@ namespace ColladaWriter
             MatId = "";
 
             Vertices = new List<Vertex>();
-            Indicies = new List<UInt32>();
+            Indices = new List<UInt32>();
 
         }
 
@@ -52,12 +52,12 @@ namespace ColladaWriter
             for (int i = 0; i < vc; i++)
                 Vertices[i].Normal = Vertices[i].Normal.Negate();
 
-            int ic = Indicies.Count;
+            int ic = Indices.Count;
 
             // Copied triangles are offset by the old vertex count; with 4 vertices, triangle 0 1 2
             // becomes 4 5 6.
             for (int i = 0; i < ic; i++)
-                Indicies.Add(Indicies[i] + (uint)vc);
+                Indices.Add(Indices[i] + (uint)vc);
 
             UInt32 tmp = 0;
             // Only the original ic indices are visited, so the swap of the second and third corner
@@ -69,11 +69,11 @@ namespace ColladaWriter
                     case 0:
                         break;
                     case 1:
-                        tmp = Indicies[i];
-                        Indicies[i] = Indicies[i + 1];
+                        tmp = Indices[i];
+                        Indices[i] = Indices[i + 1];
                         break;
                     case 2:
-                        Indicies[i] = tmp;
+                        Indices[i] = tmp;
                         break;
                     default:
                         break;
@@ -95,17 +95,17 @@ namespace ColladaWriter
                 {
                     Vertices[i].Normal = new XYZ(0, 0, 0);
 
-                    int ic = Indicies.Count;
+                    int ic = Indices.Count;
 
                     // Scans all triangles for each missing normal, so cost grows with vertex count
                     // times triangle count.
                     for (int j = 0; j < ic; j += 3)
                     {
-                        if (Indicies[j] == i || Indicies[j + 1] == i || Indicies[j + 2] == i)
+                        if (Indices[j] == i || Indices[j + 1] == i || Indices[j + 2] == i)
                         {
-                            XYZ P1 = Vertices[(int)Indicies[j + 0]].Position;
-                            XYZ P2 = Vertices[(int)Indicies[j + 1]].Position;
-                            XYZ P3 = Vertices[(int)Indicies[j + 2]].Position;
+                            XYZ P1 = Vertices[(int)Indices[j + 0]].Position;
+                            XYZ P2 = Vertices[(int)Indices[j + 1]].Position;
+                            XYZ P3 = Vertices[(int)Indices[j + 2]].Position;
 
                             XYZ V1 = P2 - P1;
                             XYZ V2 = P3 - P1;
@@ -141,15 +141,15 @@ namespace ColladaWriter
                 Vertices[i].Normal = new XYZ(0, 0, 0);
 
 
-            int ic = Indicies.Count;
+            int ic = Indices.Count;
 
             int p1, p2, p3;
 
             for (int i = 0; i < ic; i += 3)
             {
-                p1 = (int)Indicies[i + 0];
-                p2 = (int)Indicies[i + 1];
-                p3 = (int)Indicies[i + 2];
+                p1 = (int)Indices[i + 0];
+                p2 = (int)Indices[i + 1];
+                p3 = (int)Indices[i + 2];
 
                 XYZ P1 = Vertices[p1].Position;
                 XYZ P2 = Vertices[p2].Position;
@@ -376,7 +376,7 @@ namespace ColladaWriter
             SB.Append("<input semantic='POSITION' source='#" + Id + "-positions'/>");
             SB.Append("</vertices>");
 
-            SB.Append("<triangles count='" + (Indicies.Count / 3) + "' ");
+            SB.Append("<triangles count='" + (Indices.Count / 3) + "' ");
 
             if (MatId != "")
                 SB.Append("material='" + MatId + "'");
@@ -390,7 +390,7 @@ namespace ColladaWriter
             SB.Append("<input semantic='TEXCOORD' source='#" + Id + "-map' offset='0' set='0'/>");
 
             SB.Append("<p>");
-            foreach (UInt32 i in Indicies)
+            foreach (UInt32 i in Indices)
             {
                 int value = (int)i;
                 SB.Append(" " + value);

@@ -30,7 +30,7 @@ namespace ColladaWriterExample
             quad.Vertices.Add(new Vertex(new XYZ(1, 0, 0)));
             quad.Vertices.Add(new Vertex(new XYZ(1, 1, 0)));
             quad.Vertices.Add(new Vertex(new XYZ(0, 1, 0)));
-            quad.Indicies.AddRange(new UInt32[] { 0, 1, 2, 0, 2, 3 });
+            quad.Indices.AddRange(new UInt32[] { 0, 1, 2, 0, 2, 3 });
             quad.CalculateNormals();
             quad.GenerateUVsCubic();
             quad.MakeDoubleSided();
@@ -41,7 +41,7 @@ namespace ColladaWriterExample
             triangle.Vertices.Add(new Vertex(new XYZ(0, 0, 0)));
             triangle.Vertices.Add(new Vertex(new XYZ(1, 0, 0)));
             triangle.Vertices.Add(new Vertex(new XYZ(0, 0, 1)));
-            triangle.Indicies.AddRange(new UInt32[] { 0, 1, 2 });
+            triangle.Indices.AddRange(new UInt32[] { 0, 1, 2 });
             triangle.CalculateNormals();
             document.Geometries.Add(triangle.Id, triangle);
 

@@ -42,7 +42,7 @@ namespace Collada141.Tests
             Geometry geometry = new Geometry(document, "geo", "Geo");
             XYZ up = new XYZ(0, 0, 1);
             geometry.Vertices.AddRange(new[] { new Vertex(new XYZ(), up), new Vertex(new XYZ(1, 0, 0), up), new Vertex(new XYZ(0, 1, 0), up) });
-            geometry.Indicies.AddRange(new UInt32[] { 0, 1, 2 });
+            geometry.Indices.AddRange(new UInt32[] { 0, 1, 2 });
             document.Geometries.Add(geometry.Id, geometry);
             Node node = new Node(document, "node", "Node");
             node.GeometryIds.Add(geometry.Id);
@@ -83,7 +83,7 @@ namespace Collada141.Tests
             Geometry geometry = Triangles(new Vertex(new XYZ()), new Vertex(new XYZ(1, 0, 0)),
                 new Vertex(new XYZ(0, 1, 0), new XYZ(1, 0, 0)), new Vertex(new XYZ(0, 0, 1)));
             // Two faces meet at the edge 0-1; the third triangle has no area and adds nothing.
-            geometry.Indicies.AddRange(new UInt32[] { 0, 1, 2, 0, 3, 1, 0, 0, 1 });
+            geometry.Indices.AddRange(new UInt32[] { 0, 1, 2, 0, 3, 1, 0, 0, 1 });
 
             geometry.CalculateNormals();
             double half = Math.Sqrt(0.5);
@@ -132,13 +132,13 @@ namespace Collada141.Tests
         public void MakeDoubleSidedAddsACopyAndReversesTheOriginalWithNegatedNormals()
         {
             Geometry geometry = Triangles(new Vertex(new XYZ()), new Vertex(new XYZ(1, 0, 0)), new Vertex(new XYZ(0, 1, 0)));
-            geometry.Indicies.AddRange(new UInt32[] { 0, 1, 2 });
+            geometry.Indices.AddRange(new UInt32[] { 0, 1, 2 });
             geometry.CalculateNormals();
             geometry.Vertices[1].Coords = new UV(0.25, 0.5);
 
             geometry.MakeDoubleSided();
 
-            Assert.Equal(new UInt32[] { 0, 2, 1, 3, 4, 5 }, geometry.Indicies);
+            Assert.Equal(new UInt32[] { 0, 2, 1, 3, 4, 5 }, geometry.Indices);
             Assert.Equal(6, geometry.Vertices.Count);
             AssertXYZ(0, 0, -1, geometry.Vertices[1].Normal);
             AssertXYZ(0, 0, 1, geometry.Vertices[4].Normal);
