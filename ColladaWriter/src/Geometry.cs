@@ -232,7 +232,7 @@ namespace ColladaWriter
         /// Box-maps texture coordinates: each vertex is projected onto the bounding-box plane
         /// facing its dominant normal axis.
         /// </summary>
-        public int GenerateUVsCubic(bool keepDensity = false, bool flipForizontal = false)
+        public int GenerateUVsCubic(bool keepDensity = false, bool flipHorizontal = false)
         {
             XYZ min = new XYZ();
             XYZ max = new XYZ();
@@ -286,7 +286,7 @@ namespace ColladaWriter
                     V = -((pos.Z - min.Z) / DZ);
                 }
 
-                Vertices[i].Coords = new UV(U, (flipForizontal) ? 1 - V : V);
+                Vertices[i].Coords = new UV(U, (flipHorizontal) ? 1 - V : V);
 
 
             }
