@@ -133,7 +133,7 @@ namespace ColladaWriter
         /// Recomputes every normal in a single pass over the triangles, overwriting any normals
         /// already set.
         /// </summary>
-        public void CalculateNormals2()
+        public void RecalculateNormals()
         {
             int vc = Vertices.Count;
 

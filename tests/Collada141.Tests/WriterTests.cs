@@ -78,7 +78,7 @@ namespace Collada141.Tests
         }
 
         [Fact]
-        public void CalculateNormalsFillsOnlyMissingOnesAndCalculateNormals2RecomputesAll()
+        public void CalculateNormalsFillsOnlyMissingOnesAndRecalculateNormalsRecomputesAll()
         {
             Geometry geometry = Triangles(new Vertex(new XYZ()), new Vertex(new XYZ(1, 0, 0)),
                 new Vertex(new XYZ(0, 1, 0), new XYZ(1, 0, 0)), new Vertex(new XYZ(0, 0, 1)));
@@ -92,7 +92,7 @@ namespace Collada141.Tests
             AssertXYZ(1, 0, 0, geometry.Vertices[2].Normal);
             AssertXYZ(0, 1, 0, geometry.Vertices[3].Normal);
 
-            geometry.CalculateNormals2();
+            geometry.RecalculateNormals();
             AssertXYZ(0, half, half, geometry.Vertices[0].Normal);
             AssertXYZ(0, 0, 1, geometry.Vertices[2].Normal);
         }
