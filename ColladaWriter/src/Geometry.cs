@@ -391,10 +391,7 @@ namespace ColladaWriter
 
             SB.Append("<p>");
             foreach (UInt32 i in Indices)
-            {
-                int value = (int)i;
-                SB.Append(" " + value);
-            }
+                SB.Append(" " + i);
             SB.Append(@"</p>
                         </triangles>");
 
