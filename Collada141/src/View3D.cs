@@ -1,7 +1,5 @@
-using Autodesk.Revit;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.ApplicationServices;
 namespace Collada141
 {
   /// <summary>

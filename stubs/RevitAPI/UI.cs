@@ -1,5 +1,5 @@
-// Stand-in for Revit's API (Autodesk.Revit.UI, .Attributes and .ApplicationServices): the types
-// through which Revit starts an add-in's command, with only the members that this project calls.
+// Stand-in for Revit's API (Autodesk.Revit.UI and .Attributes): the types through which Revit
+// starts an add-in's command, with only the members that this project calls.
 using System;
 using Autodesk.Revit.DB;
 
@@ -83,15 +83,5 @@ namespace Autodesk.Revit.Attributes
         public TransactionAttribute(TransactionMode mode)
         {
         }
-    }
-}
-
-namespace Autodesk.Revit.ApplicationServices
-{
-    /// <summary>
-    /// The Revit application; present so that the add-in's using line names a namespace.
-    /// </summary>
-    public class Application
-    {
     }
 }
